@@ -62,7 +62,7 @@ namespace CRERegistrationURLUpdate
                 Environment.Exit(0);
             }
 
-            bool success = WriteNewRegURL(fPath, oURL);
+            WriteNewRegURL(fPath, oURL);
         }
 
         static string GetOldRegURL(string fPath)
