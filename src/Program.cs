@@ -46,8 +46,7 @@ namespace CRERegistrationURLUpdate
                 }
             }
 
-            // An empty value, from a missing attribute or read failure, matches neither prefix and
-            // ends in the "Can't find" branch.
+            // An empty value matches neither prefix and ends in the "Can't find" branch.
             if (oURL.StartsWith("http:"))
             {
             }
